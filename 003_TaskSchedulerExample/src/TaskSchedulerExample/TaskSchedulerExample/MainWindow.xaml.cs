@@ -34,10 +34,10 @@ namespace TaskSchedulerExample
             string url = new TextRange(contentViewer.Document.ContentStart, contentViewer.Document.ContentEnd).Text;
 
 
-            var task = client.GetStringAsync(url)
+            var task = Task.Run(() => client.GetStringAsync(url))
                              .ContinueWith(ant =>
                                   {
-                                      string str = ant.Result;
+                                      string str = ant.IsFaulted ? ant.Exception.InnerException.Message : ant.Result;
                                       rtb.AppendText(str);
                                   }, _uiScheduler);
 
