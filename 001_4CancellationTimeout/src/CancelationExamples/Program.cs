@@ -51,9 +51,9 @@ namespace CancelationExamples
 
             var progressPiterTask = new Progress<int>(p => Console.WriteLine($"Worker Piter has already produced {p}"));
             CancellationTokenSource cts2 = new CancellationTokenSource(2000);
-            Worker worke2 = new("Piter");
+            Worker worker2 = new("Piter");
             Console.WriteLine("Order an employee to work asynchronously and have them report");
-            Task piterTask = worke2.Work2Async(10, progressPiterTask, cts2.Token);
+            Task piterTask = worker2.Work2Async(10, progressPiterTask, cts2.Token);
             try
             {
                 await piterTask;

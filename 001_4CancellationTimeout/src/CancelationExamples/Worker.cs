@@ -12,16 +12,16 @@ namespace CancelationExamples
         public Worker(string name) { Name = name;}
         
 
-        public Task WorkAsync(int ile, IProgress<int> progres, CancellationToken ct)
+        public Task WorkAsync(int count, IProgress<int> progress, CancellationToken ct)
         {
             Console.WriteLine("Worker " +  Name + " start working....");
             Task task = new Task(() => 
             {
-                for (int i = 1; i <= ile; i++)
+                for (int i = 1; i <= count; i++)
                 {
                     ct.ThrowIfCancellationRequested();
                     Thread.SpinWait(100000000);
-                    if (progres !=  null) progres.Report(i);
+                    if (progress !=  null) progress.Report(i);
                 }
                 Console.WriteLine("Worker " + Name +" finished task");
             }, ct);
@@ -40,12 +40,12 @@ namespace CancelationExamples
         }
 
 
-        public Task Work2Async(int ile, IProgress<int> progress, CancellationToken ct)
+        public Task Work2Async(int count, IProgress<int> progress, CancellationToken ct)
         {
             Console.WriteLine("Worker " + Name + " start working....");
             Task task = new Task(() => 
             {
-                for (int i = 1; i <= ile; i++)
+                for (int i = 1; i <= count; i++)
                 {
                     if (ct.IsCancellationRequested)
                     {
