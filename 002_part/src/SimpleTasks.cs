@@ -111,27 +111,27 @@ namespace SimpleTasks
             Task.WaitAll(all);
             Console.WriteLine("Got all 3");
 
-            var whenAl = Task.WhenAll(all);
+            var whenAll = Task.WhenAll(all);
             Console.WriteLine("Press Enter to go to the next example"); Console.ReadLine();
 
 
 
 
             Console.WriteLine("\n --------------Wrong passing data to the task-----");
-            var mws = new Task<int>[3];
+            var wrongTasks = new Task<int>[3];
 
             for (int i = 0; i < 3; ++i)
             {
-                mws[i] = Task.Run(() =>
+                wrongTasks[i] = Task.Run(() =>
                 {
                     Thread.Sleep(i * 500);
                     return i * 2;
                 });
             }
-            var regTask = Task.WhenAll(mws);
-            foreach (var r3 in regTask.Result)
+            var wrongWhenAll = Task.WhenAll(wrongTasks);
+            foreach (var result in wrongWhenAll.Result)
             {
-                Console.WriteLine($"The task counted and unfortunately returned: {r3}");
+                Console.WriteLine($"The task counted and unfortunately returned: {result}");
             }
 
             Console.WriteLine("Press Enter to go to the next example"); Console.ReadLine();
@@ -139,17 +139,17 @@ namespace SimpleTasks
 
 
             Console.WriteLine("\n --------------Correct data passing to the task WhenAll---");
-            var whatT = new Task<int>[3];
+            var correctTasks = new Task<int>[3];
             for (int i = 0; i < 3; ++i)
-                whatT[i] = new Task<int>((o) =>
+                correctTasks[i] = new Task<int>((o) =>
                 {
                     Thread.Sleep((int)o * 500);
                     return (int)o * 2;
                 }, i);
 
-            whatT.ToList().ForEach(t => t.Start());
-            var tta = Task.WhenAll(whatT);
-            tta.Result.ToList().ForEach((i) => Console.WriteLine($"The task counted and returned correctly: {i}"));
+            correctTasks.ToList().ForEach(t => t.Start());
+            var correctWhenAll = Task.WhenAll(correctTasks);
+            correctWhenAll.Result.ToList().ForEach((i) => Console.WriteLine($"The task counted and returned correctly: {i}"));
 
 
 
