@@ -13,7 +13,7 @@ namespace TaskSchedulerExample
     /// </summary>
     public partial class MainWindow : Window
     {
-        private System.Threading.Tasks.TaskScheduler _uiScheduler;
+        private TaskScheduler _uiScheduler;
         Progress<int> progress = null;
 
         public MainWindow()
@@ -45,7 +45,7 @@ namespace TaskSchedulerExample
 
         private Task<string> SomeMethodLongReturningDataAsync(IProgress<int> progress)
         {
-            return System.Threading.Tasks.Task.Factory.StartNew(() =>
+            return Task.Factory.StartNew(() =>
             {
                 for (int i = 1; i <= 10; i++)
                 {
